@@ -155,12 +155,8 @@ namespace GTA
 
         public Ped CreatePedOnSeat(VehicleSeat seat, Model model) => seats[seat] = new Ped(model, Position, this);
 
-        /// <summary>Wrecks the vehicle: its engine stops and it blows up where it is.</summary>
-        public void Explode()
-        {
-            IsEngineRunning = false;
-            World.AddExplosion(Position, ExplosionType.Plane, 10f, 1f);
-        }
+        /// <summary>The vehicle blows up where it is.</summary>
+        public void Explode() => World.AddExplosion(Position, ExplosionType.Plane, 10f, 1f);
     }
 
     public sealed class Prop : Entity
