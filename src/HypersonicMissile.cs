@@ -368,7 +368,8 @@ namespace HypersonicMissileMod
                             }
                             
                             // If the jet model or the vehicle fails to load, the state returns to
-                            // Idle without a message, and the decoy is left in place.
+                            // Idle without a message, and the decoy, its pilot and the flare are
+                            // deleted, so the next throw searches for a new flare.
                             if (SpawnJet())
                             {
                                 currentJetSpeed = 100f;
@@ -378,6 +379,10 @@ namespace HypersonicMissileMod
                             }
                             else
                             {
+                                if (decoyPilot != null && decoyPilot.Exists()) decoyPilot.Delete();
+                                if (decoyJet != null && decoyJet.Exists()) decoyJet.Delete();
+                                if (activeFlare != null && activeFlare.Exists()) activeFlare.Delete();
+                                activeFlare = null;
                                 currentState = StrikeState.Idle;
                             }
                         }
@@ -443,6 +448,10 @@ namespace HypersonicMissileMod
                     }
                     else
                     {
+                        if (decoyPilot != null && decoyPilot.Exists()) decoyPilot.Delete();
+                        if (decoyJet != null && decoyJet.Exists()) decoyJet.Delete();
+                        if (activeFlare != null && activeFlare.Exists()) activeFlare.Delete();
+                        activeFlare = null;
                         currentState = StrikeState.Idle;
                     }
                     break;
@@ -677,6 +686,7 @@ namespace HypersonicMissileMod
                 jet = null;
             }
             
+            if (decoyPilot != null && decoyPilot.Exists()) decoyPilot.Delete();
             if (decoyJet != null && decoyJet.Exists())
             {
                 decoyJet.Delete();
