@@ -403,14 +403,14 @@ namespace HypersonicMissileMod
                         // Pitch is the angle of the direction vector above the horizontal plane,
                         // so a straight dive (0, 0, -1) gives -90 degrees and level flight gives
                         // 0.
-                        float pitch = (float)(Math.Atan2((double)direction.Z, Math.Sqrt((double)(direction.X * direction.X + direction.Y * direction.Y))) * 180.0 / Math.PI);
+                        float pitch = (float)(Math.Atan2(direction.Z, Math.Sqrt(direction.X * direction.X + direction.Y * direction.Y)) * 180.0 / Math.PI);
                         // The heading is computed as atan2(X, Y) negated, so a target due north (X
                         // 0, Y 1) gives 0 and a target due east (X 1, Y 0) gives -90 degrees.
-                        float roll = (float)(Math.Atan2((double)direction.X, (double)direction.Y) * -180.0 / Math.PI);
+                        float heading = (float)(Math.Atan2(direction.X, direction.Y) * -180.0 / Math.PI);
                         // The rotation is rewritten every tick, so the jet always points at the
                         // current target and never banks, whatever the physics did to it since the
                         // last frame.
-                        jet.Rotation = new Vector3(pitch, 0f, roll);
+                        jet.Rotation = new Vector3(pitch, 0f, heading);
                         
                         if (Game.GameTime > missileAccelerationTime)
                         {
