@@ -344,26 +344,26 @@ namespace HypersonicMissileMod
                                 Ped pilot = decoyJet.GetPedOnSeat(VehicleSeat.Driver);
                                 if (pilot != null)
                                 {
-                                    Vector3 plShooterLookat = Game.Player.Character.Position;
+                                    Vector3 pointAtPlayer = Game.Player.Character.Position;
                                     // The landing task runs from a point 400 units behind the
                                     // player toward the player's own position, with both heights
                                     // snapped to the ground where the probe succeeds.
-                                    Vector3 plShooterPos = Game.Player.Character.Position - Game.Player.Character.ForwardVector * 400f;
+                                    Vector3 pointBehindPlayer = Game.Player.Character.Position - Game.Player.Character.ForwardVector * 400f;
                                     
                                     var result = new OutputArgument();
-                                    Function.Call(Hash.GET_GROUND_Z_FOR_3D_COORD, plShooterLookat.X, plShooterLookat.Y, decoyJet.Position.Z + 100f, result, false);
+                                    Function.Call(Hash.GET_GROUND_Z_FOR_3D_COORD, pointAtPlayer.X, pointAtPlayer.Y, decoyJet.Position.Z + 100f, result, false);
                                     float gz = result.GetResult<float>();
-                                    plShooterLookat.Z = (gz == 0f) ? Game.Player.Character.Position.Z : gz;
+                                    pointAtPlayer.Z = (gz == 0f) ? Game.Player.Character.Position.Z : gz;
                                     
-                                    Function.Call(Hash.GET_GROUND_Z_FOR_3D_COORD, plShooterPos.X, plShooterPos.Y, decoyJet.Position.Z + 100f, result, false);
+                                    Function.Call(Hash.GET_GROUND_Z_FOR_3D_COORD, pointBehindPlayer.X, pointBehindPlayer.Y, decoyJet.Position.Z + 100f, result, false);
                                     gz = result.GetResult<float>();
-                                    plShooterPos.Z = (gz == 0f) ? Game.Player.Character.Position.Z : gz;
+                                    pointBehindPlayer.Z = (gz == 0f) ? Game.Player.Character.Position.Z : gz;
 
                                     Function.Call(Hash.TASK_PLANE_LAND, 
                                         pilot, 
                                         decoyJet, 
-                                        plShooterLookat.X, plShooterLookat.Y, plShooterLookat.Z,
-                                        plShooterPos.X, plShooterPos.Y, plShooterPos.Z);
+                                        pointAtPlayer.X, pointAtPlayer.Y, pointAtPlayer.Z,
+                                        pointBehindPlayer.X, pointBehindPlayer.Y, pointBehindPlayer.Z);
                                 }
                             }
                             
